@@ -92,9 +92,8 @@ namespace JSON.CalcFreight
                     // A band's own pricing method takes precedence over the country's.
                     detail.ChargeWay = (ChargeWay)(string.IsNullOrWhiteSpace(cw) ? int.Parse(chargeWay) : int.Parse(cw));
                     detail.CountryCode = country;
-                    // The code is the file name between the last backslash and ".xml". Only the
-                    // backslash is treated as a separator here.
-                    detail.LogisticsCode = fileName.Substring(fileName.LastIndexOf("\\") + 1, fileName.IndexOf(".xml") - (fileName.LastIndexOf("\\") + 1));
+                    // The code is the file name between the last slash of either style and ".xml".
+                    detail.LogisticsCode = fileName.Substring(fileName.Replace("/", "\\").LastIndexOf("\\") + 1, fileName.IndexOf(".xml") - (fileName.Replace("/", "\\").LastIndexOf("\\") + 1));
                     detail.LogisticsId = int.Parse(logisticsId);
                     detail.AmountLimit = dAmountLimit;
                     // A band-level fuel charge overwrites the file-level value. It is not reset,
