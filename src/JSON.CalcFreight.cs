@@ -107,8 +107,8 @@ namespace JSON.CalcFreight
                     // grams already.
                     if ((detail.ChargeWay == ChargeWay.Section || detail.ChargeWay == ChargeWay.G1000 || detail.ChargeWay == ChargeWay.ADD100 || detail.ChargeWay == ChargeWay.ADD500) && detail.LogisticsCode != "E_EMS")
                     {
-                        detail.MaxWeight = (int)((double.Parse(maxWeight) * 1000));
-                        detail.MinWeight = (int)((double.Parse(minWeight) * 1000));
+                        detail.MaxWeight = (int)((decimal.Parse(maxWeight) * 1000));
+                        detail.MinWeight = (int)((decimal.Parse(minWeight) * 1000));
                     }
                     else
                     {
@@ -116,7 +116,7 @@ namespace JSON.CalcFreight
                         detail.MinWeight = int.Parse(minWeight);
                     }
                     detail.Price = decimal.Parse(price);
-                    detail.ServiceCharge = decimal.Parse(service);
+                    detail.ServiceCharge = string.IsNullOrWhiteSpace(service) ? 0 : decimal.Parse(service);
                     detail.LogisticsCompany = logisticsCompany;
                     detail.FreightFormat = CreateFreightFormat(detail);
                     details.Add(detail);

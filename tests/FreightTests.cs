@@ -32,6 +32,8 @@ public class FreightTests
         FreightDetail us = details[0], ru = details[1];
         Assert.Equal((7, "SMT_POST", "Smt", ChargeWay.G1, 0, 2000, 80m, 2m, 10m, 300m), (us.LogisticsId, us.LogisticsCode, us.LogisticsCompany, us.ChargeWay, us.MinWeight, us.MaxWeight, us.Price, us.ServiceCharge, us.FuelCharge, us.AmountLimit.Value));
         Assert.Equal((ChargeWay.Section, 500, 30m, 5m), (ru.ChargeWay, ru.MaxWeight, ru.Price, ru.ServiceCharge));
+        // With no S on the country or the band, the service charge is 0.
+        Assert.Equal(0m, FreightBLL.GetFreightDetails(Write("SMT_POST.xml", @"<L I=""7""><C G=""US"" F=""1""><M Mi=""0"" Ma=""1"" P=""1""/></C></L>"))[0].ServiceCharge);
     }
 
     [Fact]
