@@ -85,9 +85,9 @@ namespace JSON.CalcFreight
 
                     // A band-level service charge replaces the country value for this band and
                     // every following band of the same country. It is reset for each country.
-                    string valueA = innernode.Attributes["S"]?.Value;//服务费
-                    if (!string.IsNullOrWhiteSpace(valueA))
-                        service = innernode.Attributes["S"].Value;
+                    string bandService = innernode.Attributes["S"]?.Value;//服务费
+                    if (!string.IsNullOrWhiteSpace(bandService))
+                        service = bandService;
                     FreightDetail detail = new FreightDetail();
                     // A band's own pricing method takes precedence over the country's.
                     detail.ChargeWay = (ChargeWay)(string.IsNullOrWhiteSpace(cw) ? int.Parse(chargeWay) : int.Parse(cw));
@@ -98,9 +98,9 @@ namespace JSON.CalcFreight
                     detail.AmountLimit = dAmountLimit;
                     // A band-level fuel charge overwrites the file-level value. It is not reset,
                     // so it carries on to later bands and countries in the same file.
-                    string valueF = innernode.Attributes["R"]?.Value;//燃油费
-                    if (!string.IsNullOrWhiteSpace(valueF))
-                        fuelCharge = valueF;
+                    string bandFuelCharge = innernode.Attributes["R"]?.Value;//燃油费
+                    if (!string.IsNullOrWhiteSpace(bandFuelCharge))
+                        fuelCharge = bandFuelCharge;
                     detail.FuelCharge = string.IsNullOrWhiteSpace(fuelCharge) ? 0 : decimal.Parse(fuelCharge);
                     // These pricing methods hold band limits in kg in the file and are stored here
                     // in grams, so 0.5 becomes 500. E_EMS and the other methods are read as whole
