@@ -26,7 +26,7 @@ namespace JSON.CalcFreight
         /// <summary>
         /// Any company other than "smt", compared case-insensitively, counts as true.
         /// </summary>
-        public bool IsThrid { get { return !(this.LogisticsCompany.ToLower() == "smt"); } }
+        public bool IsThrid { get { return this.LogisticsCompany.ToLower() != "smt"; } }
 
         public string LogisticsCode { get; private set; }
 
@@ -63,11 +63,7 @@ namespace JSON.CalcFreight
             {
                 // Only when T is true, the company is the file name before its first underscore.
                 // Both slash styles are accepted as path separators.
-                string[] strArray = fileName.Substring(fileName.Replace("/", "\\").LastIndexOf("\\") + 1).Split(new char[]
-				{
-					'_'
-				});
-                logisticsCompany = strArray[0];
+                logisticsCompany = fileName.Substring(fileName.Replace("/", "\\").LastIndexOf("\\") + 1).Split('_')[0];
             }
             XmlNodeList nodes = node.SelectNodes("C");
             foreach (XmlNode n in nodes)
@@ -107,8 +103,8 @@ namespace JSON.CalcFreight
                     // grams already.
                     if ((detail.ChargeWay == ChargeWay.Section || detail.ChargeWay == ChargeWay.G1000 || detail.ChargeWay == ChargeWay.ADD100 || detail.ChargeWay == ChargeWay.ADD500) && detail.LogisticsCode != "E_EMS")
                     {
-                        detail.MaxWeight = (int)((decimal.Parse(maxWeight) * 1000));
-                        detail.MinWeight = (int)((decimal.Parse(minWeight) * 1000));
+                        detail.MaxWeight = (int)(decimal.Parse(maxWeight) * 1000);
+                        detail.MinWeight = (int)(decimal.Parse(minWeight) * 1000);
                     }
                     else
                     {
