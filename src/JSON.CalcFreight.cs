@@ -59,11 +59,12 @@ namespace JSON.CalcFreight
             if (!string.IsNullOrWhiteSpace(amountLimit))
                 dAmountLimit = decimal.Parse(amountLimit);
             string logisticsCompany = "Smt";
+            // The file name starts after the last slash; both slash styles are path separators.
+            int nameStart = fileName.Replace("/", "\\").LastIndexOf("\\") + 1;
             if (!string.IsNullOrWhiteSpace(isDifferent) && bool.Parse(isDifferent))
             {
                 // Only when T is true, the company is the file name before its first underscore.
-                // Both slash styles are accepted as path separators.
-                logisticsCompany = fileName.Substring(fileName.Replace("/", "\\").LastIndexOf("\\") + 1).Split('_')[0];
+                logisticsCompany = fileName.Substring(nameStart).Split('_')[0];
             }
             XmlNodeList nodes = node.SelectNodes("C");
             foreach (XmlNode n in nodes)
@@ -88,8 +89,8 @@ namespace JSON.CalcFreight
                     // A band's own pricing method takes precedence over the country's.
                     detail.ChargeWay = (ChargeWay)(string.IsNullOrWhiteSpace(cw) ? int.Parse(chargeWay) : int.Parse(cw));
                     detail.CountryCode = country;
-                    // The code is the file name between the last slash of either style and ".xml".
-                    detail.LogisticsCode = fileName.Substring(fileName.Replace("/", "\\").LastIndexOf("\\") + 1, fileName.IndexOf(".xml") - (fileName.Replace("/", "\\").LastIndexOf("\\") + 1));
+                    // The code is the file name between the last slash and ".xml".
+                    detail.LogisticsCode = fileName.Substring(nameStart, fileName.IndexOf(".xml") - nameStart);
                     detail.LogisticsId = int.Parse(logisticsId);
                     detail.AmountLimit = dAmountLimit;
                     // A band-level fuel charge overwrites the file-level value. It is not reset,
